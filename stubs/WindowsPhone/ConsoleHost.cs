@@ -166,7 +166,7 @@ namespace PhoneHost
             if (element is ListPicker) return "<" + ((ListPicker)element).SelectedItem + ">";
             if (element is Slider) return ((Slider)element).Value.ToString(CultureInfo.InvariantCulture);
             if (element is Image) return ((Image)element).Source is BitmapImage ? "image " + System.IO.Path.GetFileName(((BitmapImage)((Image)element).Source).UriSource.OriginalString) : null;
-            if (element is System.Windows.Shapes.Path) return ((System.Windows.Shapes.Path)element).Data is PathGeometry ? "graph of " + ((PathGeometry)((System.Windows.Shapes.Path)element).Data).Figures.Sum(f => f.Segments.Count) + " segments" : null;
+            if (element is System.Windows.Shapes.Path) return ((System.Windows.Shapes.Path)element).Data is PathGeometry ? Describe((PathGeometry)((System.Windows.Shapes.Path)element).Data) : null;
             if (element is Pushpin) return ((Pushpin)element).Location == null ? null : "pin at " + ((Pushpin)element).Location;
             Map map = element as Map;
             if (map != null)
@@ -176,6 +176,13 @@ namespace PhoneHost
                 return string.Join(" | ", OnScreen(control.TemplateRoot, 0).OfType<TextBlock>().Select(t => t.Text).Where(t => t.Length > 0));
             if (element is ContentControl && ((ContentControl)element).Content is string) return "(" + ((ContentControl)element).Content + ")";
             return null;
+        }
+
+        /// <summary>A graph: its segments and the points the curve goes through.</summary>
+        private static string Describe(PathGeometry graph)
+        {
+            IEnumerable<Point> points = graph.Figures.SelectMany(f => new[] { f.StartPoint }.Concat(f.Segments.OfType<BezierSegment>().Select(s => s.Point3)));
+            return "graph of " + graph.Figures.Sum(f => f.Segments.Count) + " segments through " + string.Join(" ", points.Select(p => p.X.ToString("0", CultureInfo.InvariantCulture) + "," + p.Y.ToString("0", CultureInfo.InvariantCulture)));
         }
 
         private static void End(bool deactivate)
