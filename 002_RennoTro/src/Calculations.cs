@@ -165,7 +165,7 @@ namespace RennoTro
 
         public static double MetersToInches(double metres)
         {
-            return metres * 39.700874015748002;
+            return metres * 39.37007874015748;
         }
 
         public static double MetersToYards(double metres)
@@ -205,7 +205,7 @@ namespace RennoTro
 
         public static double NmToMiles(double nm)
         {
-            return nm * 1151;
+            return nm * 1.151;
         }
 
         public static string SecToTime(int sec)

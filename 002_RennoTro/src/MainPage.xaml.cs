@@ -691,9 +691,8 @@ namespace RennoTro
                     graphLineXFactor = pathGraph1.Width / 2.0 / dispGraphLinePoints.Count;
                     rescale = true;
                 }
-                // The new point's x is Count + 1 while the rescale loop uses i. Both give the same
-                // result because Count is read before the Add.
-                graphLinePointCollection.Add(new Point((graphLinePointCollection.Count + 1) * graphLineXFactor, pathGraph1.Height - (j - graphLineYMin) * graphLineYFactor));
+                // The new point's x is Count, read before the Add, so it equals the rescale loop's i.
+                graphLinePointCollection.Add(new Point(graphLinePointCollection.Count * graphLineXFactor, pathGraph1.Height - (j - graphLineYMin) * graphLineYFactor));
                 if (rescale)
                 {
                     for (int i = 0; i < graphLinePointCollection.Count; i++)
@@ -787,7 +786,7 @@ namespace RennoTro
                     AgraphLineXFactor = pathGraph2.Width / 2.0 / AdispGraphLinePoints.Count;
                     rescale = true;
                 }
-                AgraphLinePointCollection.Add(new Point((AgraphLinePointCollection.Count + 1) * AgraphLineXFactor, pathGraph2.Height - (j - AgraphLineYMin) * AgraphLineYFactor));
+                AgraphLinePointCollection.Add(new Point(AgraphLinePointCollection.Count * AgraphLineXFactor, pathGraph2.Height - (j - AgraphLineYMin) * AgraphLineYFactor));
                 if (rescale)
                 {
                     for (int i = 0; i < AgraphLinePointCollection.Count; i++)
@@ -882,7 +881,7 @@ namespace RennoTro
                     MainAgraphLineXFactor = pathGraphMain.Width / 2.0 / MainAdispGraphLinePoints.Count;
                     rescale = true;
                 }
-                MainAgraphLinePointCollection.Add(new Point((MainAgraphLinePointCollection.Count + 1) * MainAgraphLineXFactor, pathGraphMain.Height - (j - MainAgraphLineYMin) * MainAgraphLineYFactor));
+                MainAgraphLinePointCollection.Add(new Point(MainAgraphLinePointCollection.Count * MainAgraphLineXFactor, pathGraphMain.Height - (j - MainAgraphLineYMin) * MainAgraphLineYFactor));
                 if (rescale)
                 {
                     for (int i = 0; i < MainAgraphLinePointCollection.Count; i++)
@@ -1553,9 +1552,8 @@ namespace RennoTro
                             CurrentSession.geoPositions.Add(gp);
                             addPointToPolyLine(new GeoCoordinate(latitude, longitude, altitude));
                         }
-                        // Loading rebuilds the speed and altitude graphs with the same
-                        // up-to-10-segment average as live tracking, but divides by max while
-                        // summing only max - 1 segments.
+                        // Loading rebuilds the speed and altitude graphs, the speed as the mean
+                        // of the last max - 1 segments (up to 9; live tracking averages up to 10).
                         if (CurrentSession.geoPositions.Count > 3)
                         {
                             int max = CurrentSession.geoPositions.Count;
@@ -1568,7 +1566,7 @@ namespace RennoTro
                             {
                                 dist += Calculations.Distance(CurrentSession.geoPositions[CurrentSession.geoPositions.Count - (i + 1)].Location, CurrentSession.geoPositions[CurrentSession.geoPositions.Count - i].Location) / 1000.0 / ((CurrentSession.geoPositions[CurrentSession.geoPositions.Count - i].Timestamp - CurrentSession.geoPositions[CurrentSession.geoPositions.Count - (i + 1)].Timestamp).TotalMilliseconds / 3600000.0);
                             }
-                            addSpeedAltitude(dist / max, altitude);
+                            addSpeedAltitude(dist / (max - 1), altitude);
                         }
                     }
                     reader.Close();

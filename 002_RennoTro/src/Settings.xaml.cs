@@ -51,7 +51,7 @@ namespace RennoTro
             get
             {
                 // Maps the picker index to seconds; for example index 3 gives 300 s, and 0 or any
-                // out-of-range index gives 30 s.
+                // out-of-range index gives 60 s.
                 if (SpeechFrequency == 1) return 120;
                 else if (SpeechFrequency == 2) return 180;
                 else if (SpeechFrequency == 3) return 300;
@@ -59,7 +59,7 @@ namespace RennoTro
                 else if (SpeechFrequency == 5) return 1200;
                 else if (SpeechFrequency == 6) return 1800;
                 else if (SpeechFrequency == 7) return 3600;
-                else return 30;
+                else return 60;
             }
         }
         public static double SpeechVolume = 0.6;
@@ -372,23 +372,23 @@ namespace RennoTro
 
         /// <summary>
         /// Parses txt with the current culture and then with the invariant culture, so both "72,5"
-        /// and "72.5" are accepted, and scales it by unitConversion. If the result is outside [min,
-        /// max], a message is shown and value stays unchanged. Text that parses in neither culture
-        /// gives res = 0, which is reported against min whenever min &gt; 0.
+        /// and "72.5" are accepted. If the number typed is outside [min, max], a message is shown and
+        /// value stays unchanged; otherwise value is that number scaled by unitConversion. Text that
+        /// parses in neither culture gives res = 0, which is reported against min whenever min &gt; 0.
         /// </summary>
         private void UpdateTextFields(string txt, ref double value, double min, double max, double unitConversion = 1.0)
         {
             double res = 0;
             try
             {
-                res = Convert.ToDouble(txt) * unitConversion;
+                res = Convert.ToDouble(txt);
             }
             catch
             {
                 try
                 {
                     res =
-                        Convert.ToDouble(txt, CultureInfo.InvariantCulture) * unitConversion;
+                        Convert.ToDouble(txt, CultureInfo.InvariantCulture);
                 }
                 catch { }
             }
@@ -403,7 +403,7 @@ namespace RennoTro
                 return;
             }
             // Parsed a second time rather than reusing res; both parses take the same path, so
-            // value ends up equal to res.
+            // value ends up equal to res * unitConversion.
             try
             {
                 value = Convert.ToDouble(txt) * unitConversion;
@@ -433,8 +433,7 @@ namespace RennoTro
                 UpdateTextFields(txtWeight.Text, ref User.Weight, 40, 300);
             else
                 UpdateTextFields(txtWeight.Text, ref User.Weight, 80, 660, 0.45);
-            // The text shows the stored value with no conversion back to the display unit.
-            txtWeight.Text = User.Weight.ToString("0.0");
+            txtWeight.Text = Calculations.KiloToUnit(User.Weight, false);
             SaveValue("Weight", User.Weight);
         }
 
@@ -444,7 +443,7 @@ namespace RennoTro
                 UpdateTextFields(txtSize.Text, ref User.Size, 100, 250);
             else
                 UpdateTextFields(txtSize.Text, ref User.Size, 3.3, 8.2, 0.3048 * 100);
-            txtSize.Text = User.Size.ToString("0.0");
+            txtSize.Text = Calculations.CmToUnit(User.Size, false);
             SaveValue("Size", User.Size);
         }
 

@@ -56,5 +56,12 @@ namespace RennoTro.Tests
             Assert.Equal(111120, Calculations.Distance(new GeoCoordinate(47, 8), new GeoCoordinate(48, 8)), 0);
             Assert.Equal(0, Calculations.Distance(new GeoCoordinate(47, 8), new GeoCoordinate(47, 8)));
         }
+
+        [Fact]
+        public void NauticalMilesAndMetresConvertToMilesAndInches()
+        {
+            Assert.Equal(1.151, Calculations.NmToMiles(1), 3);
+            Assert.Equal(39.3701, Calculations.MetersToInches(1), 4);
+        }
     }
 }
