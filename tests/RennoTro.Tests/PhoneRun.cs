@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -21,6 +22,9 @@ namespace RennoTro.Tests
 
         public static string ServiceData { get { return WebService.Value.Data; } }
 
+        /// <summary>More environment for the app's process (e.g. PHONE_GPS_TRACK).</summary>
+        public Dictionary<string, string> Env { get; } = new Dictionary<string, string>();
+
         /// <summary>Runs the app once with these commands (one a line) and gives what it printed.</summary>
         public string Run(params string[] commands)
         {
@@ -28,6 +32,7 @@ namespace RennoTro.Tests
             start.ArgumentList.Add(Path.Combine(Output, "Example.dll"));
             start.Environment["PHONE_STORAGE"] = Storage;
             start.Environment["http_proxy"] = "http://127.0.0.1:" + WebService.Value.Port;
+            foreach (KeyValuePair<string, string> pair in Env) start.Environment[pair.Key] = pair.Value;
             using (Process app = Process.Start(start))
             {
                 var error = app.StandardError.ReadToEndAsync();
@@ -62,7 +67,7 @@ namespace RennoTro.Tests
                 probe.Start();
                 Port = ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
-                string dll = Path.GetFullPath(Path.Combine(Output, "../../../../../stubs/WebService", Output.Split(Path.DirectorySeparatorChar).Reverse().ElementAt(2), "net10.0/WebService.dll"));
+                string dll = Path.GetFullPath(Path.Combine(Output, "../../../../../stubs/WebService/bin", Output.Split(Path.DirectorySeparatorChar).Reverse().ElementAt(2), "net10.0/WebService.dll"));
                 ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
                 start.ArgumentList.Add(dll);
                 start.ArgumentList.Add("--urls");
@@ -70,7 +75,8 @@ namespace RennoTro.Tests
                 start.Environment["WEBSERVICE_DATA"] = Data;
                 Process service = Process.Start(start);
                 AppDomain.CurrentDomain.ProcessExit += (sender, e) => service.Kill();
-                while (service.StandardOutput.ReadLine() is string line && !line.Contains("Now listening")) { }
+                string line;
+                while (!(line = service.StandardOutput.ReadLine() ?? throw new Exception("The web service did not start: " + dll)).Contains("Now listening")) { }
                 service.StandardOutput.ReadToEndAsync();
             }
         }
