@@ -1924,6 +1924,7 @@ namespace RennoTro
             checkgraphText();
             checkAgraphText();
             btnTitle.Content = CurrentSession.SessionName;
+            btnActivity.Content = Settings.Activities[(int)CurrentSession.Activity];
             base.OnNavigatedTo(e);
             NavToMainPageSB.Begin();
         }

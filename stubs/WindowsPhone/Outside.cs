@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.Threading;
 using System.Windows.Controls;
 using FacebookApi.Classes;
 using PhoneHost;
@@ -46,14 +47,16 @@ namespace FacebookApi
 
     public class FacebookControl : UserControl
     {
+        private Timer signIn;
         public event FacebookInteractionCompletedHandler LoginCompleted;
         public event FacebookInteractionCompletedHandler MyIDLoaded;
         public event FacebookInteractionCompletedHandler PostToWallDone;
 
+        /// <summary>The sign-in takes a second, as the person signs in.</summary>
         public void Login()
         {
-            Console.WriteLine("[facebook] signed in as the stand-in user");
-            Dispatcher.BeginInvoke(() => LoginCompleted(this, true, null));
+            Console.WriteLine("[facebook] signing in the stand-in user");
+            signIn = new Timer(state => Dispatcher.BeginInvoke(() => LoginCompleted(this, true, null)), null, 1000, Timeout.Infinite);
         }
 
         public void GetMyID()
@@ -94,6 +97,7 @@ namespace TwitterApi
 
     public class TwitterControl : UserControl
     {
+        private Timer signIn;
         public string AccessToken { get; set; }
         public string AccessTokenSecret { get; set; }
         public string UserID { get; set; }
@@ -101,7 +105,7 @@ namespace TwitterApi
         public event TwitterInteractionCompletedHandler LoginCompleted;
         public event TwitterInteractionCompletedHandler PostToWallDone;
 
-        /// <summary>Signs in the stand-in user unless the saved tokens already name one.</summary>
+        /// <summary>Signs in the stand-in user, unless the saved tokens already name one, in a second.</summary>
         public void Login()
         {
             if (string.IsNullOrEmpty(UserID))
@@ -111,8 +115,8 @@ namespace TwitterApi
                 AccessToken = "standin-token";
                 AccessTokenSecret = "standin-secret";
             }
-            Console.WriteLine("[twitter] signed in as @" + UserScreenName);
-            Dispatcher.BeginInvoke(() => LoginCompleted(this, true, null));
+            Console.WriteLine("[twitter] signing in @" + UserScreenName);
+            signIn = new Timer(state => Dispatcher.BeginInvoke(() => LoginCompleted(this, true, null)), null, 1000, Timeout.Infinite);
         }
 
         public void PostToWall(string message)
