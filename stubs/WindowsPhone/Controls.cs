@@ -14,12 +14,7 @@ namespace System.Windows.Controls
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
     public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
 
-    public class SelectionChangedEventArgs : RoutedEventArgs
-    {
-        public IList RemovedItems { get; private set; }
-        public IList AddedItems { get; private set; }
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems) { RemovedItems = removedItems; AddedItems = addedItems; }
-    }
+    public class SelectionChangedEventArgs : RoutedEventArgs { }
 
     public class TextChangedEventArgs : RoutedEventArgs { }
 
@@ -109,14 +104,11 @@ namespace System.Windows.Controls
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonUp(e);
-            if (IsEnabled && Click != null) Click(this, new RoutedEventArgs { OriginalSource = this });
+            if (IsEnabled && Click != null) Click(this, new RoutedEventArgs());
         }
     }
 
-    public class HyperlinkButton : Button
-    {
-        public Uri NavigateUri { get; set; }
-    }
+    public class HyperlinkButton : Button { }
 
     public class CheckBox : ContentControl
     {
@@ -132,7 +124,7 @@ namespace System.Windows.Controls
                 if (isChecked == value) return;
                 isChecked = value;
                 RoutedEventHandler handler = value == true ? Checked : Unchecked;
-                if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
+                if (handler != null) handler(this, new RoutedEventArgs());
             }
         }
 
@@ -161,7 +153,7 @@ namespace System.Windows.Controls
                 value = value ?? "";
                 if (text == value) return;
                 text = value;
-                if (TextChanged != null) TextChanged(this, new TextChangedEventArgs { OriginalSource = this });
+                if (TextChanged != null) TextChanged(this, new TextChangedEventArgs());
             }
         }
     }
@@ -210,7 +202,7 @@ namespace System.Windows.Controls
                 http.GetByteArrayAsync(value).ContinueWith(fetch =>
                 {
                     Console.WriteLine(fetch.IsFaulted ? "[media] failed: " + fetch.Exception.GetBaseException().Message : "[media] played " + fetch.Result.Length + " bytes");
-                    Dispatcher.BeginInvoke(() => { if (MediaEnded != null) MediaEnded(this, new RoutedEventArgs { OriginalSource = this }); });
+                    Dispatcher.BeginInvoke(() => { if (MediaEnded != null) MediaEnded(this, new RoutedEventArgs()); });
                 });
             }
         }
@@ -272,7 +264,6 @@ namespace System.Windows.Controls
     {
         private UIElement child;
         public Brush Background { get; set; }
-        public Brush BorderBrush { get; set; }
         public UIElement Child { get { return child; } set { child = value; if (value != null) value.VisualParent = this; } }
         internal override IEnumerable<UIElement> VisualChildren { get { if (child != null) yield return child; } }
     }
@@ -291,9 +282,7 @@ namespace System.Windows.Controls
     {
         public Navigation.NavigationService NavigationService { get; internal set; }
         protected virtual void OnNavigatedTo(Navigation.NavigationEventArgs e) { }
-        protected virtual void OnNavigatedFrom(Navigation.NavigationEventArgs e) { }
         internal void NavigatedTo(Navigation.NavigationEventArgs e) { OnNavigatedTo(e); }
-        internal void NavigatedFrom(Navigation.NavigationEventArgs e) { OnNavigatedFrom(e); }
     }
 }
 

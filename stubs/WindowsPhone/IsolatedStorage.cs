@@ -27,7 +27,6 @@ namespace System.IO.IsolatedStorage
         internal string Map(string path) { return Path.Combine(root, path.Replace('\\', '/').TrimStart('/')); }
 
         public bool DirectoryExists(string dir) { return Directory.Exists(Map(dir)); }
-        public bool FileExists(string file) { return File.Exists(Map(file)); }
         public void CreateDirectory(string dir) { Directory.CreateDirectory(Map(dir)); }
 
         public void DeleteFile(string file)

@@ -72,7 +72,6 @@ namespace System.Windows.Media
     {
         public double RotationX { get; set; }
         public double RotationY { get; set; }
-        public double RotationZ { get; set; }
     }
 
     public class CacheMode : DependencyObject { }

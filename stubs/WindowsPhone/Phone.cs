@@ -28,7 +28,6 @@ namespace System.Windows.Navigation
     public class NavigationFailedEventArgs : EventArgs
     {
         public Exception Exception { get; private set; }
-        public bool Handled { get; set; }
         public Uri Uri { get; private set; }
         public NavigationFailedEventArgs(Uri uri, Exception exception) { Uri = uri; Exception = exception; }
     }
@@ -37,7 +36,6 @@ namespace System.Windows.Navigation
     {
         private readonly Microsoft.Phone.Controls.PhoneApplicationFrame frame;
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { this.frame = frame; }
-        public bool CanGoBack { get { return frame.CanGoBack; } }
         public bool Navigate(Uri source) { return frame.Navigate(source); }
         public void GoBack() { frame.GoBack(); }
     }
@@ -83,9 +81,8 @@ namespace Microsoft.Phone.Controls
                 catch (Exception ex)
                 {
                     Exception cause = ex.InnerException ?? ex;
-                    NavigationFailedEventArgs failed = new NavigationFailedEventArgs(source, cause);
-                    if (NavigationFailed != null) NavigationFailed(this, failed);
-                    if (!failed.Handled) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(cause).Throw();
+                    if (NavigationFailed != null) NavigationFailed(this, new NavigationFailedEventArgs(source, cause));
+                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(cause).Throw();
                     return;
                 }
                 if (Content != null) backStack.Push((PhoneApplicationPage)Content);
@@ -103,8 +100,6 @@ namespace Microsoft.Phone.Controls
         private void Show(PhoneApplicationPage page, Uri source)
         {
             NavigationEventArgs args = new NavigationEventArgs(page, source);
-            PhoneApplicationPage previous = Content as PhoneApplicationPage;
-            if (previous != null) previous.NavigatedFrom(args);
             page.NavigationService = navigationService;
             Content = page;
             page.NavigatedTo(args);
@@ -130,10 +125,8 @@ namespace Microsoft.Phone.Controls
             set
             {
                 if (selectedIndex == value) return;
-                object removed = SelectedItem;
                 selectedIndex = value;
-                if (SelectionChanged != null)
-                    SelectionChanged(this, new SelectionChangedEventArgs(new List<object> { removed }, new List<object> { SelectedItem }));
+                if (SelectionChanged != null) SelectionChanged(this, new SelectionChangedEventArgs());
             }
         }
     }
@@ -151,8 +144,7 @@ namespace Microsoft.Phone.Controls.Maps
 
     public class AerialMode : MapMode
     {
-        public bool ShouldDisplayLabels { get; private set; }
-        public AerialMode(bool labels) { ShouldDisplayLabels = labels; }
+        public AerialMode(bool labels) { }
     }
 
     public class RoadMode : MapMode { }
@@ -223,11 +215,6 @@ namespace Microsoft.Phone.Shell
         internal void RaiseClosing() { if (Closing != null) Closing(this, new ClosingEventArgs()); }
         internal void RaiseActivated() { if (Activated != null) Activated(this, new ActivatedEventArgs()); }
         internal void RaiseDeactivated() { if (Deactivated != null) Deactivated(this, new DeactivatedEventArgs()); }
-    }
-
-    public static class SystemTray
-    {
-        public static readonly DependencyProperty IsVisibleProperty = DependencyProperty.RegisterAttached("IsVisible", typeof(bool), typeof(SystemTray), null);
     }
 }
 

@@ -122,10 +122,7 @@ namespace System.Windows
         public PropertyPath(string path, params object[] pathParameters) { Path = path; }
     }
 
-    public class RoutedEventArgs : EventArgs
-    {
-        public object OriginalSource { get; internal set; }
-    }
+    public class RoutedEventArgs : EventArgs { }
 
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
     {
@@ -138,7 +135,7 @@ namespace System.Windows
     /// Keyed resources; a key the dictionary does not hold is answered by its fallback (the
     /// application's resources, then the theme's).
     /// </summary>
-    public class ResourceDictionary : IEnumerable
+    public class ResourceDictionary
     {
         private readonly Dictionary<object, object> items = new Dictionary<object, object>();
         internal Func<object, object> Fallback;
@@ -155,8 +152,6 @@ namespace System.Windows
         }
 
         public void Add(object key, object value) { items.Add(key, value); }
-        public bool Contains(object key) { return items.ContainsKey(key); }
-        public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
     }
 
     public class UIElement : DependencyObject
@@ -184,7 +179,7 @@ namespace System.Windows
         internal void RaiseFocus(bool got)
         {
             RoutedEventHandler handler = got ? GotFocus : LostFocus;
-            if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
+            if (handler != null) handler(this, new RoutedEventArgs());
         }
 
         /// <summary>The elements this one shows, for the host's layout pass and screen.</summary>
@@ -271,7 +266,6 @@ namespace System.Windows
             Current = this;
             Resources = new ResourceDictionary { Fallback = key => Theme.Resources[key] };
             ApplicationLifetimeObjects = new List<object>();
-            Deployment.Current.Dispatcher.Attach(Thread.CurrentThread);
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext());
         }
 
@@ -353,10 +347,6 @@ namespace System.Windows.Threading
     public class Dispatcher
     {
         private readonly System.Collections.Concurrent.BlockingCollection<Action> queue = new System.Collections.Concurrent.BlockingCollection<Action>();
-        private Thread thread;
-
-        internal void Attach(Thread uiThread) { thread = uiThread; }
-        public bool CheckAccess() { return Thread.CurrentThread == thread; }
         public void BeginInvoke(Action a) { queue.Add(a); }
         public void BeginInvoke(Delegate d, params object[] args) { queue.Add(() => d.DynamicInvoke(args)); }
 
