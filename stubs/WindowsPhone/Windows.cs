@@ -22,18 +22,16 @@ namespace System.Windows
         internal PropertyChangedCallback Callback;
         public PropertyMetadata(object defaultValue) { DefaultValue = defaultValue; }
         public PropertyMetadata(PropertyChangedCallback propertyChangedCallback) { Callback = propertyChangedCallback; }
-        public PropertyMetadata(object defaultValue, PropertyChangedCallback propertyChangedCallback) { DefaultValue = defaultValue; Callback = propertyChangedCallback; }
     }
 
     public class DependencyProperty
     {
-        internal string Name;
         internal Type PropertyType;
         internal PropertyMetadata Metadata;
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
         {
-            return new DependencyProperty { Name = name, PropertyType = propertyType, Metadata = typeMetadata };
+            return new DependencyProperty { PropertyType = propertyType, Metadata = typeMetadata };
         }
 
         public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)
@@ -53,10 +51,8 @@ namespace System.Windows
 
     public class DependencyPropertyChangedEventArgs : EventArgs
     {
-        public DependencyProperty Property { get; private set; }
-        public object OldValue { get; private set; }
         public object NewValue { get; private set; }
-        internal DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue) { Property = property; OldValue = oldValue; NewValue = newValue; }
+        internal DependencyPropertyChangedEventArgs(object newValue) { NewValue = newValue; }
     }
 
     /// <summary>A value store: SetValue with an equal value does nothing, else it stores and calls back.</summary>
@@ -79,7 +75,7 @@ namespace System.Windows
             if (Equals(old, value)) return;
             values[dp] = value;
             if (dp.Metadata != null && dp.Metadata.Callback != null)
-                dp.Metadata.Callback(this, new DependencyPropertyChangedEventArgs(dp, old, value));
+                dp.Metadata.Callback(this, new DependencyPropertyChangedEventArgs(value));
             if (PropertyValueChanged != null) PropertyValueChanged(dp);
         }
     }
