@@ -34,7 +34,6 @@ namespace System.Windows.Controls
         internal Dictionary<string, object> TemplateNames = new Dictionary<string, object>();
 
         public Brush Background { get; set; }
-        public Brush Foreground { get; set; }
         public bool IsEnabled { get; set; }
         protected object DefaultStyleKey { get; set; }
 
@@ -211,7 +210,6 @@ namespace System.Windows.Controls
     [ContentProperty("Children")]
     public class Panel : FrameworkElement
     {
-        public Brush Background { get; set; }
         public UIElementCollection Children { get; private set; }
         public Panel() { Children = new UIElementCollection(this); }
         internal override IEnumerable<UIElement> VisualChildren { get { return Children; } }
@@ -263,7 +261,6 @@ namespace System.Windows.Controls
     public class Border : FrameworkElement
     {
         private UIElement child;
-        public Brush Background { get; set; }
         public UIElement Child { get { return child; } set { child = value; if (value != null) value.VisualParent = this; } }
         internal override IEnumerable<UIElement> VisualChildren { get { if (child != null) yield return child; } }
     }
@@ -291,7 +288,5 @@ namespace System.Windows.Shapes
     public class Path : FrameworkElement
     {
         public Geometry Data { get; set; }
-        public Brush Stroke { get; set; }
-        public double StrokeThickness { get; set; }
     }
 }

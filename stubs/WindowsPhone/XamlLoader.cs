@@ -190,7 +190,7 @@ namespace PhoneHost
                     property.SetValue(target, child);
             }
 
-            /// <summary>A plain value, or {TemplateBinding P}, {Binding [Path]} on the DataContext, {Binding Path, Source={StaticResource K}} or {StaticResource K}.</summary>
+            /// <summary>A plain value, or {TemplateBinding P}, {Binding [Path]} on the DataContext or {Binding Path, Source={StaticResource K}}; other extensions are styling, left out.</summary>
             private void Bind(object target, PropertyInfo property, string text)
             {
                 if (!text.StartsWith("{"))
@@ -220,11 +220,6 @@ namespace PhoneHost
                     FrameworkElement element = (FrameworkElement)target;
                     if (element.DataContextBindings == null) element.DataContextBindings = new List<Action<object>>();
                     element.DataContextBindings.Add(context => property.SetValue(target, Convert(Evaluate(context, path), property.PropertyType)));
-                }
-                else if (kind == "StaticResource")
-                {
-                    object value = Resource(arguments);
-                    if (property.PropertyType.IsInstanceOfType(value)) property.SetValue(target, value);
                 }
             }
 
