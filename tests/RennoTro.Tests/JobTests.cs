@@ -1,4 +1,5 @@
 using System;
+using System.Device.Location;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -80,13 +81,20 @@ namespace RennoTro.Tests
             using PhoneRun phone = new PhoneRun();
             string[] s = await Run(phone, "ok", "wait 2", "tap btnStart", "wait 8", "tap btnStop", "swipe left", "wait 0.5", "screen", "tap btnDockMap", "screen");
             Assert.InRange(Num(s[1], "elElTime"), 7, 10);
-            Assert.True(Num(s[1], "elDistance") > 0);
-            Assert.InRange(Num(s[1], "elCurSpeed"), 10, 20);
             Assert.True(Num(s[1], "elCalories") > 0);
             string dat = Assert.Single(Dats(phone, "Sessions"));
             Assert.InRange(int.Parse(Dat(dat, "elapsedtime")), 7, 10);
             string[] fixes = File.ReadAllLines(Path.ChangeExtension(dat, ".gps"));
             Assert.InRange(fixes.Length, 6, 10);
+            // The distance is the sum of the steps between the fixes; the speed the mean of the last (up to 10) steps' speeds.
+            var at = fixes.Select(f => f.Split(',')).Select(p => (Time: DateTime.ParseExact(p[0].Substring(0, 17), "yyyyMMddHHmmssfff", Inv),
+                Place: new GeoCoordinate(double.Parse(p[1], Inv), double.Parse(p[2], Inv)))).ToArray();
+            double[] steps = at.Skip(1).Select((b, i) => Calculations.Distance(at[i].Place, b.Place)).ToArray();
+            double[] kmh = steps.Select((m, i) => m / 1000 / (at[i + 1].Time - at[i].Time).TotalHours).ToArray();
+            Assert.InRange(double.Parse(Dat(dat, "distance"), Inv), steps.Sum() - 0.01, steps.Sum() + 0.01);
+            Assert.Equal(steps.Sum() / 1000, Num(s[1], "elDistance"), 2);
+            double speed = kmh.Skip(Math.Max(0, kmh.Length - 10)).Average();
+            Assert.InRange(Num(s[1], "elCurSpeed"), speed - 0.1, speed + 0.1);
             Func<string, string> pin = line => "pin at " + string.Join(", ", line.Split(',').Skip(1).Take(2).Select(v => double.Parse(v, Inv).ToString("0.00000", Inv)));
             Assert.Equal(new[] { pin(fixes.First()), pin(fixes.Last()) }, new[] { On(s[2], "ppStart"), On(s[2], "ppEnd") });
         }
@@ -183,9 +191,10 @@ namespace RennoTro.Tests
         {
             using PhoneRun phone = new PhoneRun();
             string[] s = await Run(phone, "ok", "tap btnActivity", "3", "wait 2", "screen", "tap btnStart", "wait 3", "tap btnDockMore", "tap btnNewSession", "cancel", "screen",
-                "tap btnNewSession", "ok", "screen", "back", "tap btnSessions", "wait 0.5", "screen", "back", "tap btnSettings", "screen");
+                "tap btnBuy", "tap btnNewSession", "ok", "screen", "back", "tap btnSessions", "wait 0.5", "screen", "back", "tap btnSettings", "screen");
             Assert.Equal("(walking)", On(s[1], "btnActivity"));
             Assert.Equal(2, Regex.Matches(s[0], "A session is running. Do you want to stop it and start a new session").Count);
+            Assert.Contains("> tap btnBuy\n[store] ", s[0]);
             Assert.NotNull(On(s[2], "btnStop"));
             Assert.Equal("[New session]", On(s[3], "txtSessionName"));
             Assert.Equal("3", Dat(Assert.Single(Dats(phone, "Sessions")), "activity"));
@@ -210,7 +219,10 @@ namespace RennoTro.Tests
 
     public class LeavingJobTests : JobTests
     {
-        /// <summary>Also the rule: the restored temporary session is deleted.</summary>
+        /// <summary>
+        /// Also the rules: the restored temporary session is deleted; closing while training (the input ends)
+        /// saves it too, and the next start (Launching, not Activated) restores it.
+        /// </summary>
         [Fact]
         public async Task DeactivatedTrainingIsRestoredAndResumed()
         {
@@ -219,13 +231,15 @@ namespace RennoTro.Tests
             string tmp = Assert.Single(Dats(phone, "TmpSession"));
             int first = int.Parse(Dat(tmp, "elapsedtime"));
             Assert.InRange(first, 4, 6);
-            string[] s = await Run(phone, "wait 4", "swipe left", "wait 0.5", "screen", "tap btnStop");
+            string[] s = await Run(phone, "wait 4", "swipe left", "wait 0.5", "screen");
             Assert.NotNull(On(s[1], "btnStop"));
             Assert.True(Num(s[1], "elElTime") > first + 1);
+            int second = int.Parse(Dat(Assert.Single(Dats(phone, "TmpSession")), "elapsedtime"));
+            await Run(phone, "wait 4", "tap btnStop");
             Assert.False(Directory.Exists(phone.StorageFile("TmpSession")));
             string dat = Assert.Single(Dats(phone, "Sessions"));
             Assert.Equal(Path.GetFileName(tmp), Path.GetFileName(dat));
-            Assert.True(int.Parse(Dat(dat, "elapsedtime")) > first);
+            Assert.True(int.Parse(Dat(dat, "elapsedtime")) > second);
         }
     }
 
@@ -259,8 +273,10 @@ namespace RennoTro.Tests
         [Fact]
         public async Task CaloriesFollowActivityAndGender()
         {
-            string[][] setups = { new[] { "ok" }, new[] { "ok", "tap btnActivity", "1" }, new[] { "ok", "tap btnDockMore", "tap btnSettings", "pick pickGender 1", "back" } };
-            Func<double, double>[] factor = { v => v, v => 4.0 + (v - 14.5) / 1.6, v => 0.9 * v };
+            // Running, a woman running, then bicycling, walking, rollerblading, skiing, snowshoeing, swimming and hiking.
+            string[][] setups = new[] { new[] { "ok" }, new[] { "ok", "tap btnDockMore", "tap btnSettings", "pick pickGender 1", "back" } }
+                .Concat(new[] { 1, 3, 2, 4, 5, 6, 7 }.Select(a => new[] { "ok", "tap btnActivity", a.ToString() })).ToArray();
+            Func<double, double>[] factor = { v => v, v => 0.9 * v, v => 4.0 + (v - 14.5) / 1.6, v => v, v => v / 2, v => 7 + (v - 4) / 3.2, v => 8, v => 6 + (v - 1.7) / 0.5, v => 6 };
             PhoneRun[] phones = setups.Select(x => new PhoneRun()).ToArray();
             try
             {
@@ -307,16 +323,20 @@ namespace RennoTro.Tests
             string[] speech = { "Time", "Speed", "Pace", "Distance", "Calories", "Altitude", "LapTime", "AverageSpeed", "AveragePace" };
             string[] display = { "Time", "Speed", "Pace", "Distance", "Calories", "Altitude", "AverageSpeed", "AveragePace", "MaxAltitude", "MaxSpeed", "MaxPace", "Longitude", "Latitude" };
             Func<string, string, string> box = (screen, name) => On(screen, name).Substring(0, 3);
-            string[] s = await Run(phone, "ok", "tap btnDockMore", "tap btnSettings", "screen", "tap chkSpeechPace", "tap chkSpeechTime", "tap btnInformation", "screen",
-                "tap chkDisplaySpeed", "tap chkDisplayMaxSpeed", "back", "back");
+            // Every display box is ticked the other way, then back on the next start.
+            string[] taps = display.Select(k => "tap chkDisplay" + k).ToArray();
+            string[] s = await Run(phone, new[] { "ok", "tap btnDockMore", "tap btnSettings", "screen", "tap chkSpeechPace", "tap chkSpeechTime", "tap btnInformation", "screen" }
+                .Concat(taps).Concat(new[] { "back", "back" }).ToArray());
             Assert.Equal(speech.Select((k, i) => i < 2 ? "[x]" : "[ ]"), speech.Select(k => box(s[1], "chkSpeech" + k)));
             Assert.Equal(display.Select((k, i) => i < 6 ? "[x]" : "[ ]"), display.Select(k => box(s[2], "chkDisplay" + k)));
-            Assert.Equal(new[] { "False", "True" }, new[] { Setting(phone, "DisplaySpeed"), Setting(phone, "SpeechPace") });
-            string[] n = await Run(phone, "swipe left", "wait 0.5", "screen", "tap btnDockMore", "tap btnSettings", "screen", "tap btnInformation", "screen");
+            Assert.Equal(display.Select((k, i) => i < 6 ? "False" : "True"), display.Select(k => Setting(phone, "Display" + k)));
+            Assert.Equal("True", Setting(phone, "SpeechPace"));
+            string[] n = await Run(phone, new[] { "swipe left", "wait 0.5", "screen", "tap btnDockMore", "tap btnSettings", "screen", "tap btnInformation", "screen" }.Concat(taps).ToArray());
             Assert.NotNull(On(n[1], "elMaxSpeed"));
             Assert.Null(On(n[1], "elCurSpeed"));
             Assert.Equal(new[] { "[ ]", "[x]", "[x]" }, new[] { box(n[2], "chkSpeechTime"), box(n[2], "chkSpeechSpeed"), box(n[2], "chkSpeechPace") });
-            Assert.Equal(new[] { "[ ]", "[x]", "[x]" }, new[] { box(n[3], "chkDisplaySpeed"), box(n[3], "chkDisplayMaxSpeed"), box(n[3], "chkDisplayTime") });
+            Assert.Equal(display.Select((k, i) => i < 6 ? "[ ]" : "[x]"), display.Select(k => box(n[3], "chkDisplay" + k)));
+            Assert.Equal(display.Select((k, i) => i < 6 ? "True" : "False"), display.Select(k => Setting(phone, "Display" + k)));
         }
     }
 }

@@ -161,13 +161,14 @@ namespace RennoTro.Tests
             {
                 string[] speech = { "Time", "LapTime", "Distance", "Speed", "AverageSpeed", "Pace", "AveragePace", "Calories", "Altitude" };
                 string printed = phone.Run(new[] { "ok", "wait 2", Menu, "tap btnSettings", "wait 1", "pick pickGender 1", "type txtAge 200", "screen",
-                    "type txtAge 44", "type txtWeight 80", "type txtSize 180", "tap btnActivity", "3", "type txtEMail me@example.org", "pick pickUnits 1",
+                    "type txtAge 44", "type txtWeight 30", "type txtWeight 80", "type txtSize 180", "tap btnActivity", "3", "type txtEMail me@example.org", "pick pickUnits 1",
                     "pick pickDiagramUnits 1", "tap chkAutoSplit", "tap chkRunInBackground", "ok", "tap chkSpeechOutput", "ok", "pick pickSpeechFrequency 0",
                     "slide sldSpeechVolume 0.3" }.Concat(speech.Select(k => "tap chkSpeech" + k)).Concat(new[] { "tap chkLiveFacebook", "tap chkLiveTwitter",
                     "tap hbWebsite", "tap btnSupport", "tap btnBuy", "tap chkLocationService", "ok", "wait 1", "back", "wait 1", "screen" }).ToArray());
                 string rejected = After(printed, "type txtAge 200") + After(printed, "screen");
                 Assert.Contains("[message] Maximum value: 120", rejected);
                 Assert.Contains("txtAge: [30]", rejected);
+                Assert.Contains("[message] Minimum value: 40", After(printed, "type txtWeight 30"));
                 Assert.Contains("[browser] http://www.syvarel.example/\n", printed);
                 Assert.Contains("[browser] http://www.syvarel.example/mobile_contact/?lang=en&app=G-Sports&version=1.6", printed);
                 Assert.Contains("[store] ", After(printed, "tap btnBuy"));
@@ -178,7 +179,9 @@ namespace RennoTro.Tests
                 foreach (string k in speech.Except(new[] { "Time", "Speed" })) expected += " Speech" + k + "=True";
                 Assert.All(expected.Split(' '), e => Assert.Equal(e, e.Split('=')[0] + "=" + saved.GetValueOrDefault(e.Split('=')[0], "(missing)")));
 
-                printed = phone.Run("wait 2", Menu, "tap btnSettings", "wait 1", "screen");
+                // Then every box is ticked the other way, which must save too.
+                string[] boxes = new[] { "LocationService", "RunInBackground", "AutoSplit", "SpeechOutput", "LiveFacebook", "LiveTwitter" }.Concat(speech.Select(k => "Speech" + k)).ToArray();
+                printed = phone.Run(new[] { "wait 2", Menu, "tap btnSettings", "wait 1", "screen" }.Concat(boxes.Select(b => "tap chk" + b)).ToArray());
                 Assert.Contains("[message] The location service is turned off.", printed);
                 string screen = PhoneRun.LastScreen(printed);
                 foreach (string shown in new[] { "pickGender: <female>", "txtAge: [44]", "txtWeight: [176.4]", "btnActivity: (walking)", "txtEMail: [me@example.org]",
@@ -186,6 +189,9 @@ namespace RennoTro.Tests
                     "chkSpeechOutput: [x]", "pickSpeechFrequency: <1 min>", "txtSpeechVolume: 30 %", "chkSpeechTime: [ ]", "chkSpeechSpeed: [ ]",
                     "chkSpeechPace: [x]", "chkSpeechAltitude: [x]", "chkLiveFacebook: [ ]", "chkLiveTwitter: [x]" })
                     Assert.Contains(shown, screen);
+                Dictionary<string, string> again = SavedSettings(phone);
+                Func<string, string> key = b => b == "RunInBackground" ? "LockscreenActive" : b;
+                Assert.All(boxes, b => Assert.Equal(key(b) + "=" + (saved[key(b)] == "False"), key(b) + "=" + again.GetValueOrDefault(key(b), "(missing)")));
             }
         }
 

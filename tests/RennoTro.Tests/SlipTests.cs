@@ -61,13 +61,13 @@ namespace RennoTro.Tests
             using (PhoneRun phone = new PhoneRun())
             {
                 string printed = phone.Run("ok", "wait 1", "tap btnDockMore", "tap btnSettings", "wait 1", "tap chkSpeechOutput", "ok",
-                    "pick pickSpeechFrequency 0", "back", "wait 1", "tap btnStart", "wait 35", "screen", "wait 40");
+                    "pick pickSpeechFrequency 0", "tap chkSpeechDistance", "tap chkSpeechAverageSpeed", "tap chkSpeechPace", "tap chkSpeechAveragePace",
+                    "tap chkSpeechAltitude", "tap chkSpeechCalories", "back", "wait 1", "tap btnStart", "wait 35", "screen", "wait 40");
                 int mark = printed.LastIndexOf("[screen", StringComparison.Ordinal);
                 Assert.DoesNotContain("[media]", printed.Substring(0, mark));
-                string media = printed.Substring(mark).Split('\n').First(l => l.StartsWith("[media] http://rennotro.example/speak/en/"));
-                Assert.Contains("seconds", media);
-                Assert.Contains("km", media);
-                Assert.Contains("h", media);
+                string media = Uri.UnescapeDataString(printed.Substring(mark).Split('\n').First(l => l.StartsWith("[media] http://rennotro.example/speak/en/")));
+                // Time, distance, speed, average speed, pace, average pace, altitude and calories, in this order.
+                Assert.Matches(@"/en/ .*\d seconds\.\s+[\d.]+ km \.\s+[\d.]+ kmh\.\s+average speed\s+[\d.]+ kmh\.\s+pace\s.*seconds\.\s+average pace\s.*seconds\.\s+altitude\s+\d+ m\.\s+\d+ calories\.\.wav$", media);
                 Assert.Matches(@"\[media\] played \d+ bytes", printed.Substring(mark));
             }
         }

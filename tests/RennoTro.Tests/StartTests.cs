@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace RennoTro.Tests
@@ -9,12 +10,16 @@ namespace RennoTro.Tests
         {
             using (PhoneRun phone = new PhoneRun())
             {
-                string printed = phone.Run("ok", "wait 4", "swipe left", "wait 1", "screen");
+                string printed = phone.Run("ok", "wait 4", "swipe left", "wait 1", "screen", "swipe right", "wait 1", "screen");
                 Assert.Contains("[message] Welcome", printed);
-                string screen = PhoneRun.LastScreen(printed);
-                Assert.Contains("txtTrial: Trial version", screen);
-                Assert.Contains("txtGPSStatus: GPS: on", screen);
-                Assert.Contains("elElTime: elapsed time:", screen);
+                string[] screens = printed.Split("[screen ").Skip(1).ToArray();
+                Assert.Contains("txtTrial: Trial version", screens[0]);
+                Assert.Contains("txtGPSStatus: GPS: on", screens[0]);
+                Assert.Contains("elElTime: elapsed time:", screens[0]);
+                // A swipe swaps the home values and the tiles: each view hides the other.
+                Assert.DoesNotContain("tbMainTimeTitle:", screens[0]);
+                Assert.Contains("tbMainTimeTitle:", screens[1]);
+                Assert.DoesNotContain("elElTime:", screens[1]);
             }
         }
     }
