@@ -59,6 +59,7 @@ namespace PhoneHost
                 Console.WriteLine("> " + line);
                 Execute(frame, line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries));
                 Deployment.Current.Dispatcher.Run(TimeSpan.Zero);
+                // The layout pass: the controls on screen get their templates.
                 OnScreen((UIElement)frame.Content, 0).Count();
             }
             if (!closed) End(false);
@@ -84,7 +85,7 @@ namespace PhoneHost
             string command = words.Length > 0 ? words[0] : "";
             string argument = words.Length > 2 ? words[2] : "";
             FrameworkElement element = words.Length > 1 ? OnScreen(page, 0).OfType<FrameworkElement>().FirstOrDefault(e => e.Name == words[1]) : null;
-            if ("tap type pick slide".Contains(command) && element == null)
+            if (new[] { "tap", "type", "pick", "slide" }.Contains(command) && element == null)
             {
                 Console.WriteLine("[not on screen: " + (words.Length > 1 ? words[1] : "") + "]");
                 return;
