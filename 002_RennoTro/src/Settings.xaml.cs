@@ -432,7 +432,7 @@ namespace RennoTro
             if (Units == 0)
                 UpdateTextFields(txtWeight.Text, ref User.Weight, 40, 300);
             else
-                UpdateTextFields(txtWeight.Text, ref User.Weight, 80, 660, 0.45);
+                UpdateTextFields(txtWeight.Text, ref User.Weight, 80, 660, 0.45359237);
             txtWeight.Text = Calculations.KiloToUnit(User.Weight, false);
             SaveValue("Weight", User.Weight);
         }

@@ -17,7 +17,8 @@ namespace RennoTro.Tests
                 Assert.DoesNotContain("Minimum value", printed);
                 Assert.DoesNotContain("Maximum value", printed);
                 string screen = PhoneRun.LastScreen(printed);
-                Assert.Contains("txtWeight: [168.7]", screen);
+                Assert.Contains("txtWeight: [170.0]", screen);
+                Assert.Contains("Weight\tSystem.Double\t77.11", File.ReadAllText(phone.StorageFile("__ApplicationSettings")));
                 Assert.Contains("txtSize: [5.9]", screen);
             }
         }
