@@ -1429,6 +1429,8 @@ namespace RennoTro
 
                 // newSession runs only after the .dat file opens, so a missing session leaves the
                 // current one untouched and returns false.
+                if (IsTraining)
+                    btnStart_Click(null, null);
                 newSession();
                 string line = "";
 

@@ -124,9 +124,10 @@ namespace RennoTro.Tests
                 string name = "Hill run " + Guid.NewGuid().ToString("N").Substring(0, 6);
                 string id = WriteSession(phone, ThisMonth.AddHours(6), name, 0, 600, 2000);
                 string other = WriteSession(phone, ThisMonth.AddHours(20), "Keep me", 3, 900, 1000);
-                string printed = phone.Run("ok", "wait 2", Menu, "tap btnSessions", "wait 1", "tap " + id, "tap btnEmail", "wait 1", "screen",
+                // A session is running when the old one is loaded: it is stopped and saved first.
+                string printed = phone.Run("ok", "wait 2", "tap btnStart", "wait 4", Menu, "tap btnSessions", "wait 1", "tap " + id, "tap btnEmail", "wait 1", "screen",
                     "type txtEMail me@example.org", "back", "wait 1", "tap btnEmail", "wait 3", "tap btnFacebook", "wait 3", "tap btnTwitter", "wait 3",
-                    "tap btnLoad", "wait 2", "screen");
+                    "tap btnLoad", "ok", "wait 2", "screen");
                 Assert.Contains("[message] G-Sports: Please enter your e-mail address in the settings first.\n", printed);
                 Assert.Contains("[screen Settings]", printed);
                 Assert.Contains("[message] Export successful.", After(printed, "wait 3"));
@@ -144,6 +145,8 @@ namespace RennoTro.Tests
                 Assert.Contains("btnTitle: (" + name + ")", screen);
                 Assert.Contains("tbMainTime: 10:00", screen);
                 Assert.Contains("tbMainDistance: 2.00", screen);
+                Assert.Contains("btnStart: (start)", screen);
+                Assert.Equal(3, Directory.GetFiles(phone.StorageFile("Sessions"), "*.dat").Length);
 
                 printed = phone.Run("wait 2", Menu, "tap btnSessions", "wait 1", "tap " + id, "tap btnDelete", "ok", "wait 1", "screen");
                 Assert.Contains("[message] G-Sports: Do you want to delete this session?", printed);
