@@ -307,6 +307,8 @@ namespace RennoTro
                 {
                     Settings.LockscreenActive = false;
                     Settings.LocationService = false;
+                    Settings.SaveValue("LockscreenActive", false);
+                    Settings.SaveValue("LocationService", false);
                 }
                 Settings.FirstLaunch = false;
                 Settings.SaveValue("FirstLaunch", false);

@@ -22,5 +22,18 @@ namespace RennoTro.Tests
                 Assert.DoesNotContain("elElTime:", screens[1]);
             }
         }
+
+        [Fact]
+        public void FirstStartCancelKeepsLocationAndLockScreenOffAtTheNextStart()
+        {
+            using (PhoneRun phone = new PhoneRun())
+            {
+                phone.Run("cancel");
+                string settings = System.IO.File.ReadAllText(phone.StorageFile("__ApplicationSettings"));
+                Assert.Contains("LocationService\tSystem.Boolean\tFalse", settings);
+                Assert.Contains("LockscreenActive\tSystem.Boolean\tFalse", settings);
+                Assert.Contains("txtGPSStatus: GPS: off", PhoneRun.LastScreen(phone.Run("wait 2", "screen")));
+            }
+        }
     }
 }
