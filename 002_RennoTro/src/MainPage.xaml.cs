@@ -1054,6 +1054,8 @@ namespace RennoTro
                     // Speech is timed from the start, so the first announcement comes one full
                     // interval later.
                     LastSpeech = Environment.TickCount;
+                    // The first speed update after this start only sets the calorie timestamp.
+                    curSpeedLastUpdate = 0;
 
                     sessionTimer = new Timer(updateThread, null, 1000, 1000);
 
@@ -1697,13 +1699,15 @@ namespace RennoTro
                         ));
                 }
 
-                // The distance is added before the accuracy filter, so a fix that is rejected
-                // below still counts toward distance and the trial meters, measured from the last
-                // accepted point.
+                // The distance is measured from the last accepted point. A fix that the accuracy
+                // filter below rejects adds nothing to the session's distance or speed, though it
+                // still counts toward the trial meters.
+                bool accepted = e.Position.Location.HorizontalAccuracy > 0 && e.Position.Location.HorizontalAccuracy < 500;
                 if (CurrentSession.geoPositions.Count > 0)
                 {
                     double distance = Calculations.Distance(CurrentSession.geoPositions.Last().Location, e.Position.Location);
-                    CurrentSession.Distance += distance;
+                    if (accepted)
+                        CurrentSession.Distance += distance;
                     Settings.MetersUsed += distance;
 
                     if (App.IsTrial)
@@ -1729,7 +1733,7 @@ namespace RennoTro
                         }
                     }
 
-                    if (CurrentSession.geoPositions.Count > 3)
+                    if (CurrentSession.geoPositions.Count > 3 && accepted)
                     {
                         int max = CurrentSession.geoPositions.Count;
                         if (max > 10)

@@ -98,6 +98,23 @@ namespace RennoTro.Tests
             Func<string, string> pin = line => "pin at " + string.Join(", ", line.Split(',').Skip(1).Take(2).Select(v => double.Parse(v, Inv).ToString("0.00000", Inv)));
             Assert.Equal(new[] { pin(fixes.First()), pin(fixes.Last()) }, new[] { On(s[2], "ppStart"), On(s[2], "ppEnd") });
         }
+
+        /// <summary>A fix with 600 m accuracy 1.1 km off adds no distance or speed; a 15 s pause adds no calories.</summary>
+        [Fact]
+        public async Task PoorFixAndPauseAddNothing()
+        {
+            using PhoneRun phone = new PhoneRun();
+            File.WriteAllLines(phone.StorageFile("track.txt"), Enumerable.Range(0, 40).Select(i => i + "," + (i == 6 ? "47.01" : (47 + i * 0.000036).ToString("0.000000", Inv)) + ",8.5,400," + (i == 6 ? "600" : "8")));
+            phone.Env["PHONE_GPS_TRACK"] = phone.StorageFile("track.txt");
+            await Run(phone, "ok", "wait 2", "tap btnStart", "wait 9", "tap btnStop", "wait 15", "tap btnStart", "wait 2", "tap btnStop");
+            string dat = Assert.Single(Dats(phone, "Sessions"));
+            GeoCoordinate[] at = File.ReadAllLines(Path.ChangeExtension(dat, ".gps")).Select(f => f.Split(',')).Select(p => new GeoCoordinate(double.Parse(p[1], Inv), double.Parse(p[2], Inv))).ToArray();
+            double steps = at.Skip(1).Select((b, i) => Calculations.Distance(at[i], b)).Sum();
+            Assert.InRange(double.Parse(Dat(dat, "distance"), Inv), steps - 0.01, steps + 0.01);
+            double maxSpeed = double.Parse(Dat(dat, "maxspeed"), Inv);
+            Assert.InRange(maxSpeed, 10, 20);
+            Assert.True(double.Parse(Dat(dat, "calories"), Inv) < maxSpeed * 70 * (int.Parse(Dat(dat, "elapsedtime")) + 1) / 3600);
+        }
     }
 
     public class GraphsJobTests : JobTests
