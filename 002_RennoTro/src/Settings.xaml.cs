@@ -74,6 +74,10 @@ namespace RennoTro
         public Settings()
         {
             InitializeComponent();
+            // Load() fills the stored values, the picker source lists and the Activities array,
+            // so it must run before the activity dialog is built and any field is shown below.
+            if (Activities == null)
+                Load();
             InitPickerBoxDialog();
             if (App.IsTrial)
                 btnBuy.Visibility = System.Windows.Visibility.Visible;
@@ -92,11 +96,6 @@ namespace RennoTro
             tbSize.Text = sizePostFix;
             txtSize.Text = Calculations.CmToUnit(User.Size, false);
             selectedActivityIndex = (int)User.Activity;
-            // Load() fills the picker source lists and the Activities array, so it must run before
-            // any ItemsSource or Activities lookup below; it returns at once if the settings were
-            // already loaded.
-            if (Activities == null)
-                Load();
             btnActivity.DataContext = Activities[selectedActivityIndex];
             txtEMail.Text = User.EMail;
 
