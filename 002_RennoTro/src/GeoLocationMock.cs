@@ -69,7 +69,9 @@ namespace RennoTro
             {
             var interval = GetNextInterval();
             // The timer fires first after the first interval, not immediately; each callback then
-            // reschedules with a fresh interval.
+            // reschedules with a fresh interval. A timer from an earlier start is dropped.
+            if (_timer != null)
+                _timer.Dispose();
             _timer = new Timer(OnTimerCallback, null, interval, interval);
             }
 

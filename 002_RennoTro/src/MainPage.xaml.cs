@@ -950,8 +950,8 @@ namespace RennoTro
         #endregion
 
         /// <summary>
-        /// This resets session state and the speed and altitude graphs. The home altitude graph is
-        /// not cleared. When mapMain does not exist yet, the map and graph reset is skipped.
+        /// This resets session state and the speed and altitude graphs, the home altitude graph
+        /// too. When mapMain does not exist yet, the map and graph reset is skipped.
         /// </summary>
         private void newSession()
         {
@@ -1009,6 +1009,18 @@ namespace RennoTro
             this.AgraphLinePointCollection = new PointCollection();
             this.pathGeometry2.Figures.Clear();
             this.AgraphEveryPoint = 1;
+
+            this.MainAgraphLineXFactor = 0;
+            this.MainAgraphLineYFactor = 0;
+
+            this.MainAgraphLineYMax = 0;
+            this.MainAgraphLineYMin = double.MaxValue;
+
+            this.MainAgraphLinePoints = new List<double>();
+            this.MainAdispGraphLinePoints = new List<double>();
+            this.MainAgraphLinePointCollection = new PointCollection();
+            this.pathGeometryMain.Figures.Clear();
+            this.MainAgraphEveryPoint = 1;
 
             int i;
             for (i = 0; i < elements.Count; i++)
@@ -1206,7 +1218,7 @@ namespace RennoTro
                 {
                     speechText += " " + ts.Minutes + " " + AppResources.minutes + " ";
                 }
-                speechText += ". ";
+                speechText += " " + ts.Seconds + " " + AppResources.seconds + ". ";
             }                       
 
             if (Settings.SpeechInformation["Time"] == true)
@@ -1579,7 +1591,7 @@ namespace RennoTro
                 }
                 catch
                 {
-
+                    reader.Close();
                 }
                 updateThread(null);
                 // The temporary session is deleted once it has been restored so that it cannot be
@@ -1630,6 +1642,8 @@ namespace RennoTro
             }
             catch
             {
+                if (reader != null)
+                    reader.Close();
                 appStorage.Dispose();
                 return false;
             }

@@ -216,10 +216,11 @@ namespace RennoTro
                         continue;
 
                     Session session = new Session();
+                    StreamReader file = null;
 
                     try
                     {
-                        StreamReader file = new StreamReader(new IsolatedStorageFileStream("Sessions\\" + dFile, FileMode.Open, store));
+                        file = new StreamReader(new IsolatedStorageFileStream("Sessions\\" + dFile, FileMode.Open, store));
                         string line = "";
 
                         while ((line = file.ReadLine()) != null)
@@ -285,7 +286,11 @@ namespace RennoTro
                         Sessions.Add(session);
                         i++;
                     }
-                    catch { }
+                    catch
+                    {
+                        if (file != null)
+                            file.Close();
+                    }
                 }
 
                 store.Dispose();
@@ -680,6 +685,7 @@ namespace RennoTro
                 }
                 catch
                 {
+                    file.Close();
                 }
 
                 store.Dispose();
@@ -765,6 +771,8 @@ namespace RennoTro
             }
             catch (Exception ex)
             {
+                if (file != null)
+                    file.Close();
                 store.Dispose();
                 MessageBox.Show("Error: " + ex.Message);
             }
@@ -859,6 +867,7 @@ namespace RennoTro
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
+            this.NavToSessionsSB.Completed -= new EventHandler(NavToSessionsSB_Completed);
             this.NavToSessionsSB.Completed += new EventHandler(NavToSessionsSB_Completed);
             this.NavToSessionsSB.Begin();
         }
@@ -1072,6 +1081,7 @@ namespace RennoTro
                 }
                 catch
                 {
+                    file.Close();
                 }
 
                 store.Dispose();
@@ -1157,7 +1167,10 @@ namespace RennoTro
             }
             catch (Exception ex)
             {
+                if (file != null)
+                    file.Close();
                 store.Dispose();
+                progress.Hide();
                 MessageBox.Show("Error: " + ex.Message);
             }
         }
