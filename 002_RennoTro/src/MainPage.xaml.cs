@@ -1768,7 +1768,7 @@ namespace RennoTro
                 }
                 // Fixes with accuracy 0 or 500 m and above are not stored or drawn, which keeps
                 // speed and distance from jumping.
-                if (e.Position.Location.HorizontalAccuracy > 0 && e.Position.Location.HorizontalAccuracy < 500)
+                if (accepted)
                 {
                     CurrentSession.geoPositions.Add(e.Position);
                     Dispatcher.BeginInvoke(new addPointToPolyLineDelegate(addPointToPolyLine), e.Position.Location);
