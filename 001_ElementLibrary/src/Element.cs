@@ -19,11 +19,11 @@ public string Title { get { return (string) GetValue(TitleProperty); } set { Set
 /// The callback writes back the value that was just set, so SetValue sees no change and raises no
 /// second callback.
 /// </summary>
-private static void TitleChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var index = obj as Element; index.Title = (string)args.NewValue; }
+private static void TitleChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var element = obj as Element; element.Title = (string)args.NewValue; }
 #endregion
 #region ThirdLine
 public static readonly DependencyProperty ThirdLineProperty = DependencyProperty.Register("ThirdLine", typeof(string), typeof(Element), new PropertyMetadata(ThirdLineChangedCallback));
 public string ThirdLine { get { return (string) GetValue(ThirdLineProperty); } set { SetValue(ThirdLineProperty, value); } }
-private static void ThirdLineChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var index = obj as Element; index.ThirdLine = (string)args.NewValue; }
+private static void ThirdLineChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var element = obj as Element; element.ThirdLine = (string)args.NewValue; }
 #endregion
 }}

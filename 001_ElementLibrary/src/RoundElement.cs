@@ -21,7 +21,7 @@ public string Title { get { return (string)GetValue(TitleProperty); } set { SetV
 /// property is only ever set on a RoundElement. Assigning the new value back is a no-op for the
 /// property system, since the value is unchanged.
 /// </summary>
-private static void TitleChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var index = obj as RoundElement; index.Title = (string)args.NewValue; }
+private static void TitleChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var element = obj as RoundElement; element.Title = (string)args.NewValue; }
 #endregion
 #region Time
 /// <summary>
@@ -30,22 +30,22 @@ private static void TitleChangedCallback(DependencyObject obj, DependencyPropert
 /// </summary>
 public static readonly DependencyProperty TimeProperty = DependencyProperty.Register("Time", typeof(string), typeof(RoundElement), new PropertyMetadata(TimeChangedCallback));
 public string Time { get { return (string)GetValue(TimeProperty); } set { SetValue(TimeProperty, value); } }
-private static void TimeChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var index = obj as RoundElement; index.Time = (string)args.NewValue; }
+private static void TimeChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var element = obj as RoundElement; element.Time = (string)args.NewValue; }
 #endregion
 #region Distance
 public static readonly DependencyProperty DistanceProperty = DependencyProperty.Register("Distance", typeof(string), typeof(RoundElement), new PropertyMetadata(DistanceChangedCallback));
 public string Distance { get { return (string)GetValue(DistanceProperty); } set { SetValue(DistanceProperty, value); } }
-private static void DistanceChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var index = obj as RoundElement; index.Distance = (string)args.NewValue; }
+private static void DistanceChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var element = obj as RoundElement; element.Distance = (string)args.NewValue; }
 #endregion
 #region Calories
 public static readonly DependencyProperty CaloriesProperty = DependencyProperty.Register("Calories", typeof(string), typeof(RoundElement), new PropertyMetadata(CaloriesChangedCallback));
 public string Calories { get { return (string)GetValue(CaloriesProperty); } set { SetValue(CaloriesProperty, value); } }
-private static void CaloriesChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var index = obj as RoundElement; index.Calories = (string)args.NewValue; }
+private static void CaloriesChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var element = obj as RoundElement; element.Calories = (string)args.NewValue; }
 #endregion
 #region Speed
 public static readonly DependencyProperty SpeedProperty = DependencyProperty.Register("Speed", typeof(string), typeof(RoundElement), new PropertyMetadata(SpeedChangedCallback));
 public string Speed { get { return (string)GetValue(SpeedProperty); } set { SetValue(SpeedProperty, value); } }
-private static void SpeedChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var index = obj as RoundElement; index.Speed = (string)args.NewValue; }
+private static void SpeedChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var element = obj as RoundElement; element.Speed = (string)args.NewValue; }
 #endregion
 #region Pace
 /// <summary>
@@ -53,6 +53,6 @@ private static void SpeedChangedCallback(DependencyObject obj, DependencyPropert
 /// </summary>
 public static readonly DependencyProperty PaceProperty = DependencyProperty.Register("Pace", typeof(string), typeof(RoundElement), new PropertyMetadata(PaceChangedCallback));
 public string Pace { get { return (string)GetValue(PaceProperty); } set { SetValue(PaceProperty, value); } }
-private static void PaceChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var index = obj as RoundElement; index.Pace = (string)args.NewValue; }
+private static void PaceChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var element = obj as RoundElement; element.Pace = (string)args.NewValue; }
 #endregion
 }}

@@ -14,7 +14,7 @@ public SessionElement() { this.DefaultStyleKey = typeof(SessionElement); } publi
 #region Title
 public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(SessionElement), new PropertyMetadata(TitleChangedCallback));
 public string Title { get { return (string)GetValue(TitleProperty); } set { SetValue(TitleProperty, value); } }
-private static void TitleChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var index = obj as SessionElement; index.Title = (string)args.NewValue; }
+private static void TitleChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var element = obj as SessionElement; element.Title = (string)args.NewValue; }
 #endregion
 #region Content
 /// <summary>
@@ -23,6 +23,6 @@ private static void TitleChangedCallback(DependencyObject obj, DependencyPropert
 /// </summary>
 public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(string), typeof(SessionElement), new PropertyMetadata(ContentChangedCallback));
 public string Content { get { return (string)GetValue(ContentProperty); } set { SetValue(ContentProperty, value); } }
-private static void ContentChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var index = obj as SessionElement; index.Content = (string)args.NewValue; }
+private static void ContentChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args) { var element = obj as SessionElement; element.Content = (string)args.NewValue; }
 #endregion
 }}
