@@ -29,18 +29,18 @@ namespace RennoTro
 
         private void RaiseStatusChanged()
             {
-            GeoPositionStatusChangedEventArgs totalargs = new GeoPositionStatusChangedEventArgs(Status);
+            GeoPositionStatusChangedEventArgs args = new GeoPositionStatusChangedEventArgs(Status);
             if (StatusChanged != null)
-                StatusChanged(this, totalargs);
+                StatusChanged(this, args);
             }
 
         private void RaisePositionChanged()
             {
-            GeoPositionChangedEventArgs<GeoCoordinate> totalargs =
+            GeoPositionChangedEventArgs<GeoCoordinate> args =
                 new GeoPositionChangedEventArgs<GeoCoordinate>(_current);
 
             if (PositionChanged != null)
-                PositionChanged(this, totalargs);
+                PositionChanged(this, args);
             }
 
         #region IGeoPositionWatcher<GeoCoordinate> Members
