@@ -164,7 +164,7 @@ namespace RennoTro
             LoadValue("MetersUsed", ref _MetersUsed);
             LoadValue("Ignore0Altitude", ref Ignore0Altitude);
 
-            LoadValue("GPSOn", ref gPSOn);
+            LoadValue("GPSOn", ref gpsOn);
 
             // The enum is stored as an int, so it goes through an int local and is cast back; with
             // no stored value, the current User.Activity stays.
@@ -647,23 +647,23 @@ namespace RennoTro
         }
 
         public static MainPage mainPage = null;
-        private static bool gPSOn = false;
+        private static bool gpsOn = false;
 
 
         public static bool GPSOn
         {
             get
             {
-                return gPSOn;
+                return gpsOn;
             }
             set
             {
                 // Storage is written only on an actual change, so repeated sets with the same
                 // value cost nothing.
-                if (gPSOn != value)
+                if (gpsOn != value)
                 {
-                    gPSOn = value;
-                    SaveValue("GPSOn", gPSOn);
+                    gpsOn = value;
+                    SaveValue("GPSOn", gpsOn);
                 }
             }
         }
