@@ -264,23 +264,23 @@ namespace RennoTro
 
                         session.SessionID = dFile.ToLower().Replace(".dat", "");
                         string sid = session.SessionID;
-                        int AddYears = Convert.ToInt32(sid.Substring(0, 4));
-                        int AddMonths = Convert.ToInt32(sid.Substring(4, 2));
-                        int AddDays = Convert.ToInt32(sid.Substring(6, 2));
-                        int AddHours = Convert.ToInt32(sid.Substring(9, 2));
-                        int AddMinutes = Convert.ToInt32(sid.Substring(11, 2));
-                        int AddSeconds = Convert.ToInt32(sid.Substring(13, 2));
+                        int year = Convert.ToInt32(sid.Substring(0, 4));
+                        int month = Convert.ToInt32(sid.Substring(4, 2));
+                        int day = Convert.ToInt32(sid.Substring(6, 2));
+                        int hour = Convert.ToInt32(sid.Substring(9, 2));
+                        int minute = Convert.ToInt32(sid.Substring(11, 2));
+                        int second = Convert.ToInt32(sid.Substring(13, 2));
 
-                        session.Date = new DateTime(AddYears, AddMonths, AddDays, AddHours, AddMinutes, AddSeconds);
+                        session.Date = new DateTime(year, month, day, hour, minute, second);
 
-                        if (new DateTime(AddYears, AddMonths, 1) < EarliestMonth)
+                        if (new DateTime(year, month, 1) < EarliestMonth)
                         {
-                            EarliestMonth = new DateTime(AddYears, AddMonths, 1);
+                            EarliestMonth = new DateTime(year, month, 1);
                         }
 
-                        if (new DateTime(AddYears, AddMonths, 1) > LatestMonth)
+                        if (new DateTime(year, month, 1) > LatestMonth)
                         {
-                            LatestMonth = new DateTime(AddYears, AddMonths, 1);
+                            LatestMonth = new DateTime(year, month, 1);
                         }
 
                         Sessions.Add(session);
@@ -329,7 +329,7 @@ namespace RennoTro
         {
             prepareStoryBoard();
 
-            double NowString = 0;
+            double beginTime = 0;
 
             // remove elements
             this.mainGrid.Children.Clear();
@@ -393,18 +393,18 @@ namespace RennoTro
                     this.mainGrid.Children.Add(button);
 
                     // Animations
-                    DoubleAnimation rot1 = CreateRotationAnimation(se, -90, 0, 200, NowString, EasingMode.EaseInOut);
-                    DoubleAnimation opa1 = CreateOpacityAnimation(se, 0, 1, 200, NowString, EasingMode.EaseIn);
+                    DoubleAnimation rot1 = CreateRotationAnimation(se, -90, 0, 200, beginTime, EasingMode.EaseInOut);
+                    DoubleAnimation opa1 = CreateOpacityAnimation(se, 0, 1, 200, beginTime, EasingMode.EaseIn);
                     sessionsSB.Children.Add(rot1);
                     sessionsSB.Children.Add(opa1);
 
 
-                    DoubleAnimation rot2 = CreateRotationAnimation(button, -90, 0, 200, NowString + 100, EasingMode.EaseInOut);
-                    DoubleAnimation opa2 = CreateOpacityAnimation(button, 0, 1, 200, NowString + 100, EasingMode.EaseIn);
+                    DoubleAnimation rot2 = CreateRotationAnimation(button, -90, 0, 200, beginTime + 100, EasingMode.EaseInOut);
+                    DoubleAnimation opa2 = CreateOpacityAnimation(button, 0, 1, 200, beginTime + 100, EasingMode.EaseIn);
                     sessionsSB.Children.Add(rot2);
                     sessionsSB.Children.Add(opa2);
 
-                    NowString += 40;
+                    beginTime += 40;
                     i++;
                 }
             }
