@@ -22,23 +22,17 @@ public class Bezier {
             throw new ArgumentOutOfRangeException("pts", "MapBezier must contain at least two points.");
         }
         if (i == 0) {
-            Point pt_0 = pts[1];
-            Point pt1_0 = pts[0];
             // End points use a one-sided difference to their only neighbour, so the curve leaves
             // the first point heading straight at the second.
-            return new Point((pt_0.X - pt1_0.X) / (a), (pts[1].Y - pts[0].Y) / (a));
+            return new Point((pts[1].X - pts[0].X) / a, (pts[1].Y - pts[0].Y) / a);
         }
         if (i == pts.Count - 1) {
-            Point pt_1 = pts[i];
-            Point pt1_1 = pts[i - 1];
-            return new Point((pt_1.X - pt1_1.X) / (a), (pts[i].Y - pts[i - 1].Y) / (a));
+            return new Point((pts[i].X - pts[i - 1].X) / a, (pts[i].Y - pts[i - 1].Y) / a);
         }
 
         // Interior tangent is the chord from the previous to the next point divided by tension; a
         // larger tension gives shorter control arms and a tighter curve.
-        Point pt_2 = pts[i + 1];
-        Point pt1_2 = pts[i - 1];
-        return new Point((pt_2.X - pt1_2.X) / (a), (pts[i + 1].Y - pts[i - 1].Y) / (a));
+        return new Point((pts[i + 1].X - pts[i - 1].X) / a, (pts[i + 1].Y - pts[i - 1].Y) / a);
     }
 
     /// <summary>
@@ -50,10 +44,9 @@ public class Bezier {
     /// <returns>point B1</returns>
     private static Point GetB1(PointCollection pts, int i, double a) {
         Point d1 = GetDerivative(pts, i, a);
-        Point pt = pts[i];
         // Moving a third of the tangent gives the cubic Bézier control point matching that
         // tangent, e.g. tangent (6, 3) at (0, 0) puts B1 at (2, 1).
-        return new Point(pt.X + d1.X / 3, pts[i].Y + d1.Y / 3);
+        return new Point(pts[i].X + d1.X / 3, pts[i].Y + d1.Y / 3);
     }
 
     /// <summary>
@@ -65,10 +58,9 @@ public class Bezier {
     /// <returns>point B2</returns>
     private static Point GetB2(PointCollection pts, int i, double a) {
         Point d2 = GetDerivative(pts, i + 1, a);
-        Point pt = pts[i + 1];
         // B2 steps back along the next point's tangent, so neighbouring segments share a tangent
         // at their joint and the curve stays smooth.
-        return new Point(pt.X - d2.X / 3, pts[i + 1].Y - d2.Y / 3);
+        return new Point(pts[i + 1].X - d2.X / 3, pts[i + 1].Y - d2.Y / 3);
     }
 
     /// <summary>
