@@ -62,7 +62,7 @@ namespace RennoTro
                 _BackgroundPressed = value;
                 // Strings starting with "http" load as absolute URIs, everything else as paths
                 // relative to the app package; a null value throws here.
-                if (((string)value).StartsWith("http"))
+                if (value.StartsWith("http"))
                     ((ImageBrush)BackgroundPressedBrush).ImageSource = new BitmapImage(new Uri(value, UriKind.Absolute));
                 else
                     ((ImageBrush)BackgroundPressedBrush).ImageSource = new BitmapImage(new Uri(value, UriKind.Relative));
@@ -80,7 +80,7 @@ namespace RennoTro
             {
 
                 _BackgroundImg = value;
-                if (((string)value).StartsWith("http"))
+                if (value.StartsWith("http"))
                     ((ImageBrush)BackgroundBrush).ImageSource = new BitmapImage(new Uri(value, UriKind.Absolute));
                 else
                     ((ImageBrush)BackgroundBrush).ImageSource = new BitmapImage(new Uri(value, UriKind.Relative));
@@ -103,7 +103,7 @@ namespace RennoTro
         {
             // A null argument comes from OnMouseLeave and skips the base handler, so leaving only
             // resets the image and does not act as a release.
-            if ((object)e != null)
+            if (e != null)
                 base.OnMouseLeftButtonUp(e);
             this.Background = BackgroundBrush;
             MouseDown = false;
