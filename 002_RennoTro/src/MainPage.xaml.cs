@@ -688,7 +688,7 @@ namespace RennoTro
                 // If the curve fills less than a third or more than 95% of the width, the x step
                 // is reset so the curve fills half the width, and every point is then laid out
                 // again.
-                if (dispGraphLinePoints.Count * graphLineXFactor < pathGraph1.Width / 3.0 || dispGraphLinePoints.Count * graphLineXFactor > pathGraph1.Width * 0.95 / 1.0)
+                if (dispGraphLinePoints.Count * graphLineXFactor < pathGraph1.Width / 3.0 || dispGraphLinePoints.Count * graphLineXFactor > pathGraph1.Width * 0.95)
                 {
                     graphLineXFactor = pathGraph1.Width / 2.0 / dispGraphLinePoints.Count;
                     rescale = true;
@@ -783,7 +783,7 @@ namespace RennoTro
                     AgraphLineYFactor = (pathGraph2.Height - 2 * 9) / (AgraphLineYMax - AgraphLineYMin);
                     rescale = true;
                 }
-                if (AdispGraphLinePoints.Count * AgraphLineXFactor < pathGraph2.Width / 3.0 || AdispGraphLinePoints.Count * AgraphLineXFactor > pathGraph2.Width * 0.95 / 1.0)
+                if (AdispGraphLinePoints.Count * AgraphLineXFactor < pathGraph2.Width / 3.0 || AdispGraphLinePoints.Count * AgraphLineXFactor > pathGraph2.Width * 0.95)
                 {
                     AgraphLineXFactor = pathGraph2.Width / 2.0 / AdispGraphLinePoints.Count;
                     rescale = true;
@@ -878,7 +878,7 @@ namespace RennoTro
                     MainAgraphLineYFactor = (pathGraphMain.Height - 2 * 9) / (MainAgraphLineYMax - MainAgraphLineYMin);
                     rescale = true;
                 }
-                if (MainAdispGraphLinePoints.Count * MainAgraphLineXFactor < pathGraphMain.Width / 3.0 || MainAdispGraphLinePoints.Count * MainAgraphLineXFactor > pathGraphMain.Width * 0.95 / 1.0)
+                if (MainAdispGraphLinePoints.Count * MainAgraphLineXFactor < pathGraphMain.Width / 3.0 || MainAdispGraphLinePoints.Count * MainAgraphLineXFactor > pathGraphMain.Width * 0.95)
                 {
                     MainAgraphLineXFactor = pathGraphMain.Width / 2.0 / MainAdispGraphLinePoints.Count;
                     rescale = true;
@@ -2026,7 +2026,7 @@ namespace RennoTro
             dAni.BeginTime = TimeSpan.FromMilliseconds(beginTime);
             dAni.Duration = new Duration(TimeSpan.FromMilliseconds(milliseconds));
             dAni.From = from;
-            dAni.To = Convert.ToDouble(value);
+            dAni.To = value;
             dAni.FillBehavior = FillBehavior.HoldEnd;
             dAni.EasingFunction = CEase;
 
@@ -2049,7 +2049,7 @@ namespace RennoTro
             dAni.BeginTime = TimeSpan.FromMilliseconds(beginTime);
             dAni.Duration = new Duration(TimeSpan.FromMilliseconds(milliseconds));
             dAni.From = from;
-            dAni.To = Convert.ToDouble(value);
+            dAni.To = value;
             dAni.FillBehavior = FillBehavior.HoldEnd;
             dAni.EasingFunction = CEase;
 
@@ -2345,16 +2345,16 @@ namespace RennoTro
 
         private void UploadFacebookTwitter()
         {
-            string metadata = "fid=" + HttpUtility.UrlEncode(Convert.ToString(User.FBID))
-                + "&tid=" + HttpUtility.UrlEncode(Convert.ToString(User.Tw_userID))
-                + "&tname=" + HttpUtility.UrlEncode(Convert.ToString(User.Tw_userScreenName))
-                + "&email=" + HttpUtility.UrlEncode(Convert.ToString(User.EMail))
-                + "&time=" + HttpUtility.UrlEncode(Convert.ToString(CurrentSession.SessionID))
-                + "&name=" + HttpUtility.UrlEncode(Convert.ToString(CurrentSession.SessionName))
-                + "&activity=" + HttpUtility.UrlEncode(Convert.ToString(Settings.Activities[(int)CurrentSession.Activity]))
-                + "&elapsedTime=" + HttpUtility.UrlEncode(Convert.ToString(Calculations.MSToTime(CurrentSession.ElapsedTime)))
-                + "&distance=" + HttpUtility.UrlEncode(Convert.ToString(Calculations.MetersToUnit(CurrentSession.Distance)))
-                + "&language=" + HttpUtility.UrlEncode(Convert.ToString(AppResources.language))
+            string metadata = "fid=" + HttpUtility.UrlEncode(User.FBID)
+                + "&tid=" + HttpUtility.UrlEncode(User.Tw_userID)
+                + "&tname=" + HttpUtility.UrlEncode(User.Tw_userScreenName)
+                + "&email=" + HttpUtility.UrlEncode(User.EMail)
+                + "&time=" + HttpUtility.UrlEncode(CurrentSession.SessionID)
+                + "&name=" + HttpUtility.UrlEncode(CurrentSession.SessionName)
+                + "&activity=" + HttpUtility.UrlEncode(Settings.Activities[(int)CurrentSession.Activity])
+                + "&elapsedTime=" + HttpUtility.UrlEncode(Calculations.MSToTime(CurrentSession.ElapsedTime))
+                + "&distance=" + HttpUtility.UrlEncode(Calculations.MetersToUnit(CurrentSession.Distance))
+                + "&language=" + HttpUtility.UrlEncode(AppResources.language)
                 + "&version=1.6";
 
             string data = "";

@@ -433,7 +433,7 @@ namespace RennoTro
             animation.BeginTime = TimeSpan.FromMilliseconds(beginTime);
             animation.Duration = new Duration(TimeSpan.FromMilliseconds(milliseconds));
             animation.From = from;
-            animation.To = Convert.ToDouble(value);
+            animation.To = value;
             animation.FillBehavior = FillBehavior.HoldEnd;
             animation.EasingFunction = cubic;
 
@@ -456,7 +456,7 @@ namespace RennoTro
             animation.BeginTime = TimeSpan.FromMilliseconds(beginTime);
             animation.Duration = new Duration(TimeSpan.FromMilliseconds(milliseconds));
             animation.From = from;
-            animation.To = Convert.ToDouble(value);
+            animation.To = value;
             animation.FillBehavior = FillBehavior.HoldEnd;
             animation.EasingFunction = cubic;
 
