@@ -1022,8 +1022,7 @@ namespace RennoTro
             this.pathGeometryMain.Figures.Clear();
             this.MainAgraphEveryPoint = 1;
 
-            int i;
-            for (i = 0; i < elements.Count; i++)
+            for (int i = 0; i < elements.Count; i++)
             {
                 elements[i].Content = "-";
             }
