@@ -1562,7 +1562,7 @@ namespace RennoTro
                         }
 
                         // This uses the same 0–500 m accuracy filter as live tracking.
-                        if (horizontalAccuracy < 500 && horizontalAccuracy > 0)
+                        if (horizontalAccuracy < Settings.MaxAccuracy && horizontalAccuracy > 0)
                         {
                             GeoPosition<GeoCoordinate> gp = new GeoPosition<GeoCoordinate>(new DateTimeOffset(year, month, day, hour, minute, second, millisecond, new TimeSpan(0, timeZone, 0)), new GeoCoordinate(latitude, longitude, altitude));
                             gp.Location.HorizontalAccuracy = horizontalAccuracy;
@@ -1715,7 +1715,7 @@ namespace RennoTro
                 // The distance is measured from the last accepted point. A fix that the accuracy
                 // filter below rejects adds nothing to the session's distance or speed, though it
                 // still counts toward the trial meters.
-                bool accepted = e.Position.Location.HorizontalAccuracy > 0 && e.Position.Location.HorizontalAccuracy < 500;
+                bool accepted = e.Position.Location.HorizontalAccuracy > 0 && e.Position.Location.HorizontalAccuracy < Settings.MaxAccuracy;
                 if (CurrentSession.geoPositions.Count > 0)
                 {
                     double distance = Calculations.Distance(CurrentSession.geoPositions.Last().Location, e.Position.Location);
@@ -1786,7 +1786,7 @@ namespace RennoTro
             {
                 // When not training, speed comes from the two most recent fixes, and only if both
                 // are within the 500 m accuracy range.
-                if (LastCoordinate != null && LastCoordinate.Location.HorizontalAccuracy > 0 && LastCoordinate.Location.HorizontalAccuracy < 500 && e.Position.Location.HorizontalAccuracy > 0 && e.Position.Location.HorizontalAccuracy < 500)
+                if (LastCoordinate != null && LastCoordinate.Location.HorizontalAccuracy > 0 && LastCoordinate.Location.HorizontalAccuracy < Settings.MaxAccuracy && e.Position.Location.HorizontalAccuracy > 0 && e.Position.Location.HorizontalAccuracy < Settings.MaxAccuracy)
                 {
                     curSpeed = Calculations.Distance(LastCoordinate.Location, e.Position.Location) / 1000.0 / ((e.Position.Timestamp - LastCoordinate.Timestamp).TotalMilliseconds / 3600000.0);
                 }

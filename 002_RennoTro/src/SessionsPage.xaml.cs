@@ -672,7 +672,7 @@ namespace RennoTro
                             Accuracy = Double.NaN;
                         }
 
-                        if (!((Accuracy < 500) && (Accuracy > 0)))
+                        if (!((Accuracy < Settings.MaxAccuracy) && (Accuracy > 0)))
                             continue;
 
                         GeoPosition<GeoCoordinate> gpsData = new GeoPosition<GeoCoordinate>(new DateTimeOffset(Year, Month, Day, Hour, Minute, Second, MilliSecond, new TimeSpan(0,minutes,0)),new GeoCoordinate(Latitude, Longitude, Altitude));
@@ -1068,7 +1068,7 @@ namespace RennoTro
                             Accuracy = Double.NaN;
                         }
 
-                        if (!((Accuracy < 500) && (Accuracy > 0)))
+                        if (!((Accuracy < Settings.MaxAccuracy) && (Accuracy > 0)))
                             continue;
 
                         GeoPosition<GeoCoordinate> gpsData = new GeoPosition<GeoCoordinate>(new DateTimeOffset(Year, Month, Day, Hour, Minute, Second, MilliSecond, new TimeSpan(0,minutes,0)), new GeoCoordinate(Latitude, Longitude, Altitude));
