@@ -2354,7 +2354,7 @@ namespace RennoTro
                 + "&elapsedTime=" + HttpUtility.UrlEncode(Calculations.MSToTime(CurrentSession.ElapsedTime))
                 + "&distance=" + HttpUtility.UrlEncode(Calculations.MetersToUnit(CurrentSession.Distance))
                 + "&language=" + HttpUtility.UrlEncode(AppResources.language)
-                + "&version=1.6";
+                + "&version=" + Settings.Version;
 
             string data = "";
             if (CurrentSession.geoPositions != null && CurrentSession.geoPositions.Count > 0)

@@ -704,7 +704,7 @@ namespace RennoTro
                                   "&speed=" + HttpUtility.UrlEncode(Calculations.KphToUnit(AvgSpeed)) +
                                   "&pace=" + HttpUtility.UrlEncode(Calculations.KphToPace(AvgSpeed)) +
                                   "&language=" + HttpUtility.UrlEncode(lang.AppResources.language) +
-                                  "&version=1.6";
+                                  "&version=" + Settings.Version;
 
                 if (session.Rounds.Count > 0)
                 {
@@ -1104,7 +1104,7 @@ namespace RennoTro
                                   "&speed=" + HttpUtility.UrlEncode(Calculations.KphToUnit(AvgSpeed)) +
                                   "&pace=" + HttpUtility.UrlEncode(Calculations.KphToPace(AvgSpeed)) +
                                   "&language=" + HttpUtility.UrlEncode(lang.AppResources.language) +
-                                  "&version=1.6";
+                                  "&version=" + Settings.Version;
 
                 if (session.Rounds.Count > 0)
                 {
