@@ -1695,6 +1695,8 @@ namespace RennoTro
 
             updateGPS(e.Position.Location);
 
+            // The 0-500 m accuracy filter, for both the training and the resting speed.
+            bool accepted = e.Position.Location.HorizontalAccuracy > 0 && e.Position.Location.HorizontalAccuracy < Settings.MaxAccuracy;
             if (IsTraining)
             {
                 // Live positions are only sent once the upload has returned a numeric LiveID.
@@ -1715,7 +1717,6 @@ namespace RennoTro
                 // The distance is measured from the last accepted point. A fix that the accuracy
                 // filter below rejects adds nothing to the session's distance or speed, though it
                 // still counts toward the trial meters.
-                bool accepted = e.Position.Location.HorizontalAccuracy > 0 && e.Position.Location.HorizontalAccuracy < Settings.MaxAccuracy;
                 if (CurrentSession.geoPositions.Count > 0)
                 {
                     double distance = Calculations.Distance(CurrentSession.geoPositions.Last().Location, e.Position.Location);
@@ -1786,7 +1787,7 @@ namespace RennoTro
             {
                 // When not training, speed comes from the two most recent fixes, and only if both
                 // are within the 500 m accuracy range.
-                if (LastCoordinate != null && LastCoordinate.Location.HorizontalAccuracy > 0 && LastCoordinate.Location.HorizontalAccuracy < Settings.MaxAccuracy && e.Position.Location.HorizontalAccuracy > 0 && e.Position.Location.HorizontalAccuracy < Settings.MaxAccuracy)
+                if (LastCoordinate != null && LastCoordinate.Location.HorizontalAccuracy > 0 && LastCoordinate.Location.HorizontalAccuracy < Settings.MaxAccuracy && accepted)
                 {
                     curSpeed = Calculations.Distance(LastCoordinate.Location, e.Position.Location) / 1000.0 / ((e.Position.Timestamp - LastCoordinate.Timestamp).TotalMilliseconds / 3600000.0);
                 }
